@@ -1,0 +1,14 @@
+using Microsoft.Xna.Framework;
+
+namespace GameLibrary
+{
+    public class Hitbox
+    {
+        public RectangleF[] Boxes { get; }
+
+        public Hitbox(params RectangleF[] boxes)
+        {
+            Boxes = boxes;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using NetworkingLibrary;
+
+namespace GameLibrary
+{
+    public enum SectorPacketType
+    {
+        SectorRequest,
+
+        SectorDrop
+    }
+}

@@ -266,8 +266,8 @@ namespace GameLibrary
                         for (int x = 0; x < checkTemp.Width; x++)
                             for (int y = 0; y < checkTemp.Height; y++)
                             {
-                                Vector2 check2 = (new Vector2(x - checkTemp.Width / 2f + checkTemp.Position.X, y - checkTemp.Height / 2f + checkTemp.Position.Y)).Rotate(-check.Rotation); //RectangleF Position is center rotated!!
-                                Vector2 checkPosition = check.Position + check2 - (Position + thisTemp.Position.Rotate(-Rotation));
+                                Vector2 check2 = GameExtentions.Rotate(new Vector2(x - checkTemp.Width / 2f + checkTemp.Position.X, y - checkTemp.Height / 2f + checkTemp.Position.Y), -check.Rotation); //RectangleF Position is center rotated!!
+                                Vector2 checkPosition = check.Position + check2 - (Position + GameExtentions.Rotate(thisTemp.Position, -Rotation));
                                 checkPosition = new Vector2((float)Math.Round(checkPosition.X), (float)Math.Round(checkPosition.Y));
 
                                 if (checkPosition.X > -thisTemp.Width / 2f && checkPosition.X < thisTemp.Width / 2f && checkPosition.Y > -thisTemp.Height / 2f && checkPosition.Y < thisTemp.Height / 2f)

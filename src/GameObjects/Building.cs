@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using GameLibrary.GameObjects.Buildings;
-using GameLibrary.Interfaces;
 using Microsoft.Xna.Framework;
 using NetworkingLibrary;
 using GameLibrary.GameObjects.Projectiles;

@@ -1,0 +1,8 @@
+namespace NetworkingLibrary
+{
+    public enum NetSide
+    {
+        Client,
+        Server
+    }
+}

@@ -17,7 +17,7 @@ namespace Game
         const int GLOBAL_ID_REQUEST = 50; //global ids asked for at a time
         static readonly Vector2 Spawn = new Vector2();
         static readonly Point SpawnSector = new Point(1000, 1000); //global sector position of Spawn
-        static readonly Color[] TeamColors = { Color.Red, Color.DodgerBlue, Color.LimeGreen, Color.Yellow, Color.Magenta, Color.Orange, Color.Cyan, Color.White };
+        public static readonly Color[] TeamColors = { Color.Red, Color.DodgerBlue, Color.LimeGreen, Color.Yellow, Color.Magenta, Color.Orange, Color.Cyan, Color.White };
 
         readonly Connection _connection;
         readonly List<int> _bufferedGlobalIDs = new List<int>();

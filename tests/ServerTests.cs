@@ -5,6 +5,7 @@ using GameLibrary.GameObjects.Projectiles;
 using Microsoft.Xna.Framework;
 using NetworkingLibrary;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System;
 using System.Linq;
 using Xunit;
@@ -18,11 +19,11 @@ namespace GameTests
         [Fact]
         public void PlayersGetTheirIDTheClockAndGlobalIDs()
         {
-            double before = Net.GlobalTime;
+            double before = (double)Stopwatch.GetTimestamp() / Stopwatch.Frequency; //the server's clock, as no ClockSync has set it
             using ServerProcess server = new ServerProcess();
             using Peer peer = new Peer(server), other = new Peer(server);
 
-            Assert.InRange(peer.Next((int)Net.PacketType.MethodData, (int)Net.MethodDataType.ClockSync).GetDouble(), before, Net.GlobalTime);
+            Assert.InRange(peer.Next((int)Net.PacketType.MethodData, (int)Net.MethodDataType.ClockSync).GetDouble(), before, (double)Stopwatch.GetTimestamp() / Stopwatch.Frequency);
             Assert.NotEqual(peer.Next((int)Net.PacketType.MethodData, (int)Net.MethodDataType.PlayerData).GetInt(),
                 other.Next((int)Net.PacketType.MethodData, (int)Net.MethodDataType.PlayerData).GetInt());
             int[] globalIDs = peer.GlobalIDs(5);
@@ -76,7 +77,7 @@ namespace GameTests
                 }
                 player.Wait = 1000;
                 Assert.Throws<TimeoutException>(() => player.Next(OBJECT)); //the ammo is spent
-                for (int i = 1; i < shots.Count; i++) Assert.InRange(shots[i] - shots[i - 1], .5, 1);
+                for (int i = 1; i < shots.Count; i++) Assert.InRange(shots[i] - shots[i - 1], .45, 1); //every half second, timed by the ticks
             }
 
             server.Interrupt();

@@ -5,7 +5,7 @@ namespace GameLibrary
     public class Player
     {
         public int ID { get; }
-        public Vector2 Position { get; set; }
+        public Vector2 Position { get; }
 
         public Player(int id, Vector2 position)
         {

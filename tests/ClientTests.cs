@@ -2,6 +2,7 @@ using GameLibrary;
 using GameLibrary.GameObjects;
 using GameLibrary.GameObjects.Buildings;
 using GameLibrary.GameObjects.Projectiles;
+using GameLibrary.Menus;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using NetworkingLibrary;
@@ -183,6 +184,52 @@ namespace GameTests
             Point(100, 400, Keys.D2);
             Click(ButtonState.Pressed, ButtonState.Released);
             Assert.Same(first, Assert.Single(At(fabricator)));
+        }
+
+        [Fact]
+        public void FDocksAtAnIntakeCapAndGWhileDockedSwapsTheOppositeCap()
+        {
+            Character character = _client.Character;
+            Vector2 home = character.Position;
+            Vector2 SpeedOnW()
+            {
+                _client.Input(new KeyboardState(Keys.W), new MouseState(), Frame);
+                Vector2 speed = character.Speed;
+                Press();
+                return speed;
+            }
+            Press(Keys.F);
+            Assert.Equal(new Vector2(0, 100), SpeedOnW());
+
+            Fabricator fabricator = new Fabricator(character.Team, new Vector2(300, -300));
+            character.Position = fabricator.Connected[0].Position + new Vector2(0, 5);
+            Frames(2); //the caps move to their sector in the first
+            Press(Keys.F);
+            Assert.Equal(5, fabricator.Ammo);
+            Assert.Equal(Vector2.Zero, SpeedOnW());
+
+            Press(Keys.G);
+            CapMenu capMenu = Assert.Single(Menu.ClientMenus.OfType<CapMenu>());
+            Assert.Same(fabricator.Connected[4], capMenu.Modifying);
+            Press(Keys.Right);
+            Assert.Same(fabricator.Connected[5], capMenu.Modifying);
+            Press(Keys.Left);
+            Assert.Same(fabricator.Connected[4], capMenu.Modifying);
+            GameObject opposite = capMenu.Modifying;
+            Press(Keys.Escape);
+            Assert.Empty(Menu.ClientMenus.OfType<CapMenu>());
+            Assert.Same(opposite, fabricator.Connected[4]);
+
+            Press(Keys.G);
+            Press(Keys.D2);
+            Press(Keys.Enter);
+            DispenserCap dispenser = Assert.IsType<DispenserCap>(fabricator.Connected[4]);
+            Assert.False(opposite.IsAlive);
+            Assert.Equal(DispenserCap.TypeID, _fixture.Peer.Next((int)Net.PacketType.GameObjectData, dispenser.GlobalID).GetInt());
+
+            Press(Keys.F);
+            Assert.Equal(new Vector2(0, 100), SpeedOnW());
+            character.Position = home;
         }
 
         [Fact]

@@ -267,7 +267,7 @@ namespace GameLibrary
                             for (int y = 0; y < checkTemp.Height; y++)
                             {
                                 Vector2 check2 = GameExtentions.Rotate(new Vector2(x - checkTemp.Width / 2f + checkTemp.Position.X, y - checkTemp.Height / 2f + checkTemp.Position.Y), -check.Rotation); //RectangleF Position is center rotated!!
-                                Vector2 checkPosition = check.Position + check2 - (Position + GameExtentions.Rotate(thisTemp.Position, -Rotation));
+                                Vector2 checkPosition = GameExtentions.Rotate(check.Position + check2 - (Position + GameExtentions.Rotate(thisTemp.Position, -Rotation)), Rotation);
                                 checkPosition = new Vector2((float)Math.Round(checkPosition.X), (float)Math.Round(checkPosition.Y));
 
                                 if (checkPosition.X > -thisTemp.Width / 2f && checkPosition.X < thisTemp.Width / 2f && checkPosition.Y > -thisTemp.Height / 2f && checkPosition.Y < thisTemp.Height / 2f)
@@ -476,8 +476,8 @@ namespace GameLibrary
                         GameObjects.Capacity = GameObjects.Count + _increaseStep;
                     }
                     GameObjects.Add(null);
+                    return GameObjects.Count - 1;
                 }
-                return GameObjects.Count - 1;
             }
         }
         public int Add(GameObject gameObject)

@@ -135,6 +135,12 @@ namespace GameTests
             Assert.Equal(90, left.Rotation);
             Assert.Equal(Junction.T1, right.Texture);
             Assert.Equal(270, right.Rotation);
+
+            Collector below = new Collector(_client.Character.Team, new Vector2(-110, 209), false, 90);
+            Frames(3);
+            Assert.Same(left, below.Connected[0]);
+            Assert.Equal(Collector.T1, below.Texture);
+            Assert.Equal(0, below.Rotation);
         }
 
         [Fact]
@@ -202,7 +208,8 @@ namespace GameTests
             Assert.Equal(new Vector2(0, 100), SpeedOnW());
 
             Fabricator fabricator = new Fabricator(character.Team, new Vector2(300, -300));
-            character.Position = fabricator.Connected[0].Position + new Vector2(0, 5);
+            Press(Keys.Right);
+            character.Position = fabricator.Connected[0].Position + new Vector2(-8, 3); //facing the cap from its left
             Frames(2); //the caps move to their sector in the first
             Press(Keys.F);
             Assert.Equal(5, fabricator.Ammo);
@@ -227,6 +234,20 @@ namespace GameTests
             Assert.False(opposite.IsAlive);
             Assert.Equal(DispenserCap.TypeID, _fixture.Peer.Next((int)Net.PacketType.GameObjectData, dispenser.GlobalID).GetInt());
 
+            Press(Keys.F);
+            Assert.Equal(new Vector2(0, 100), SpeedOnW());
+
+            Junction outer = new Junction(character.Team, new Vector2(400, -300), false);
+            Junction inner = new Junction(character.Team, new Vector2(411, -300), false);
+            character.Position = outer.Connected[3].Position + new Vector2(-5, 0);
+            Frames(3);
+            Assert.Same(inner, outer.Connected[1]);
+            Press(Keys.F);
+            Assert.Equal(5, outer.Ammo);
+            Press(Keys.G); //the opposite port holds a junction, not a cap
+            Assert.Empty(Menu.ClientMenus.OfType<CapMenu>());
+            Press(Keys.Left);
+            Press(Keys.Escape);
             Press(Keys.F);
             Assert.Equal(new Vector2(0, 100), SpeedOnW());
             character.Position = home;

@@ -29,6 +29,10 @@ namespace GameTests
             int[] globalIDs = peer.GlobalIDs(5);
             Assert.Equal(5, globalIDs.Distinct().Count());
             Assert.Empty(globalIDs.Intersect(other.GlobalIDs(5)));
+
+            GameObjectList slots = new GameObjectList(100);
+            int[] parallel = Enumerable.Range(0, 200000).AsParallel().Select(i => slots.Assign(1)[0]).ToArray();
+            Assert.Equal(parallel.Length, parallel.Distinct().Count());
         }
 
         [Fact]

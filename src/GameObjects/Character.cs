@@ -255,9 +255,11 @@ namespace GameLibrary.GameObjects
 					if (findCap >= _attachedCap.AttachedTo.Connected.Length)
 						findCap -= _attachedCap.AttachedTo.Connected.Length;
 					if (Cap.IsCap(_attachedCap.AttachedTo.Connected[findCap]))
+					{
 						_modifiedCap = (Cap)_attachedCap.AttachedTo.Connected[findCap];
-					ModifyingCaps       = true;
-					CreateCapMenu(0);
+						ModifyingCaps       = true;
+						CreateCapMenu(0);
+					}
 				}
 				else if (ModifyingCaps)
 				{

@@ -29,10 +29,12 @@ namespace GameLibrary.Menus
 		public override Color Color => Modifying.Team;
 		public override void Draw(int scale, SpriteBatch spriteBatch, Vector2 cameraPos, GameWindow gameWindow)
 		{
-			bool forceFlash = true;
+			bool forceFlash = false;
 			Scale = scale;
 			if (ShowMarker || forceFlash)
 				CurrentTextureIndex = SelectedIndex + 1;
+			else
+				CurrentTextureIndex = 0;
 			if (Modifying != null && Modifying.IsAlive)
 				base.Draw(scale, spriteBatch, cameraPos, gameWindow);
 		}

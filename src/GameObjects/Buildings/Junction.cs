@@ -80,14 +80,14 @@ namespace GameLibrary.GameObjects.Buildings
                 test[x] = Connected[x].GetType().IsSubclassOf(typeof(Building));
             }
 
-            if (test.SequenceEqual(new bool[4] { false, false, false, false})) Texture = T0;
+            if (test.SequenceEqual(new bool[4] { false, false, false, false})) { Texture = T0; Rotation = 0; }
 
-            if (test.SequenceEqual(new bool[4] { true, false, false, false})) Texture = T1;
+            if (test.SequenceEqual(new bool[4] { true, false, false, false})) { Texture = T1; Rotation = 0; }
             if (test.SequenceEqual(new bool[4] { false, true, false, false })) { Texture = T1; Rotation = 90; }
             if (test.SequenceEqual(new bool[4] { false, false, true, false })) { Texture = T1; Rotation = 180; }
             if (test.SequenceEqual(new bool[4] { false, false, false, true })) { Texture = T1; Rotation = 270; }
 
-            if (test.SequenceEqual(new bool[4] { true, false, true, false })) Texture = T2A;
+            if (test.SequenceEqual(new bool[4] { true, false, true, false })) { Texture = T2A; Rotation = 0; }
             if (test.SequenceEqual(new bool[4] { false, true, false, true })) { Texture = T2A; Rotation = 90; }
 
             if (test.SequenceEqual(new bool[4] { true, true, false, false })) { Texture = T2B; Rotation = 0; }

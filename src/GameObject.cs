@@ -146,8 +146,7 @@ namespace GameLibrary
         {
             if (!IsAlive) TypeID = -1;
 
-            Packet packet = new Packet(GlobalID, TypeID, Net.GlobalTime, Speed.X, Speed.Y, Position.X, Position.Y, Rotation, Team.R, Team.G, Team.B, Health);
-            return packet;
+            return new Packet(GlobalID, TypeID, Net.GlobalTime, Speed.X, Speed.Y, Position.X, Position.Y, Rotation, Team.R, Team.G, Team.B, Health);
         }
 
         public void Refresh() { _refresh.Invoke(this); }
@@ -186,7 +185,7 @@ namespace GameLibrary
                 Speed = new Vector2(packet.GetFloat(), packet.GetFloat());
                 Position = new Vector2(packet.GetFloat() + lag * Speed.X, packet.GetFloat() + lag * Speed.Y);
                 Rotation = packet.GetFloat();
-                Team = new Color((int)packet.GetByte(), (int)packet.GetByte(), (int)packet.GetByte());
+                Team = new Color(packet.GetByte(), packet.GetByte(), packet.GetByte());
                 Health = packet.GetFloat();
 
                 return timeStamp;

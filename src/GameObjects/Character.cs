@@ -372,8 +372,7 @@ namespace GameLibrary.GameObjects
 		/// <inheritdoc />
 		public override double Receive(Packet packet)
 		{
-			double ret        = base.Receive(packet);
-			return ret;
+			return base.Receive(packet);
 		}
 		/// <inheritdoc />
 		protected override bool CanCollideWith(GameObject check)

@@ -38,8 +38,7 @@ namespace GameLibrary.GameObjects
 		/// <inheritdoc />
 		public override Packet GetPacket()
 		{
-			Packet packet = base.GetPacket();
-			return packet;
+			return base.GetPacket();
 		}
 		/// <inheritdoc />
 		public override double Receive(Packet packet)

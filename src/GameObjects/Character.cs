@@ -19,7 +19,7 @@ namespace GameLibrary.GameObjects
 		private const float SHIFT_SPEED  = 20;
 		private const float NORMAL_SPEED = 100;
 		private double      _modifyingInterval = -1f;
-		private float _closestCap            = NORMAL_SPEED;
+		private float _closestCap            = 100; //squared distance within which a cap can be docked at
 		private IntakeCap    _attachedCap;
 		private Cap          _modifiedCap;
 		private CapMenu      _capMenu;
@@ -360,7 +360,7 @@ namespace GameLibrary.GameObjects
 				}
 			}
 			base.Update(gameTime);
-			_closestCap  = NORMAL_SPEED;
+			_closestCap  = 100;
 		}
 		/// <inheritdoc />
 		public override Packet GetPacket()

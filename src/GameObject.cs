@@ -77,7 +77,7 @@ namespace GameLibrary
         public Vector2 TextureCenter { get; protected set; }
         public virtual Hitbox Collider { get; protected set; }
         public Point GlobalSectorPosition { get; private set; }
-        private Point LocalSectorPosition { get { return new Point(GlobalSectorPosition.X - SectorGrid.ClientSectorOrigin.X + 15, GlobalSectorPosition.Y - SectorGrid.ClientSectorOrigin.Y + 15); } }
+        private Point LocalSectorPosition { get { return new Point(GlobalSectorPosition.X - SectorGrid.ClientSectorOrigin.X + SectorGrid.CLIENT_SIZE / 2, GlobalSectorPosition.Y - SectorGrid.ClientSectorOrigin.Y + SectorGrid.CLIENT_SIZE / 2); } }
         public Sector CurrentSector { get; private set; }
         public Sector[] SurroundingSectors { get { return new Sector[] { 
             SectorGrid.GetSector(CurrentSector.Position + new Point(-1, 1)), SectorGrid.GetSector(CurrentSector.Position + new Point(0, 1)), SectorGrid.GetSector(CurrentSector.Position + new Point(1, 1)),
@@ -298,7 +298,7 @@ namespace GameLibrary
                         if (CurrentSector != null) CurrentSector.RemoveGameObject(this);
                         if (Net.ClientSide)
                         {
-                            if (LocalSectorPosition.X >= 0 && LocalSectorPosition.X < 30 && LocalSectorPosition.Y >= 0 && LocalSectorPosition.Y < 30)
+                            if (LocalSectorPosition.X >= 0 && LocalSectorPosition.X < SectorGrid.CLIENT_SIZE && LocalSectorPosition.Y >= 0 && LocalSectorPosition.Y < SectorGrid.CLIENT_SIZE)
                             { SectorGrid.Sectors[LocalSectorPosition.X, LocalSectorPosition.Y].AddGameObject(this); CurrentSector = SectorGrid.Sectors[LocalSectorPosition.X, LocalSectorPosition.Y]; }
                             else { if (!IgnoreSectorRange) IsAlive = false; CurrentSector = null; } // !Should only be called if inside a SectorGrid!
                         }

@@ -29,7 +29,7 @@ namespace GameLibrary
 
     public static class SectorGrid
     {
-        const int CLIENT_SIZE = 30; //the client's window of sectors around ClientSectorOrigin
+        public const int CLIENT_SIZE = 30; //the client's window of sectors around ClientSectorOrigin
         const int SERVER_SIZE = 2000; //global sector positions are about 1000 + position / 100
 
         public static Sector[,] Sectors { get; private set; }

@@ -18,8 +18,9 @@ namespace GameLibrary.GameObjects
 		private bool _attachedToCap = false;
 		private const float SHIFT_SPEED  = 20;
 		private const float NORMAL_SPEED = 100;
+		private const float DOCKING_DISTANCE_SQUARED = 100; //a cap can be docked at within this squared distance
 		private double      _modifyingInterval = -1f;
-		private float _closestCap            = 100; //squared distance within which a cap can be docked at
+		private float _closestCap            = DOCKING_DISTANCE_SQUARED;
 		private IntakeCap    _attachedCap;
 		private Cap          _modifiedCap;
 		private CapMenu      _capMenu;
@@ -360,7 +361,7 @@ namespace GameLibrary.GameObjects
 				}
 			}
 			base.Update(gameTime);
-			_closestCap  = 100;
+			_closestCap  = DOCKING_DISTANCE_SQUARED;
 		}
 		/// <inheritdoc />
 		public override Packet GetPacket()

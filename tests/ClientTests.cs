@@ -182,6 +182,7 @@ namespace GameTests
             Click(ButtonState.Pressed, ButtonState.Released);
             Junction junction = Assert.IsType<Junction>(Assert.Single(At(spot)));
             Assert.True(junction.IsDouble);
+            Frames(3);
             Assert.Equal(90, junction.Rotation);
 
             Vector2 fabricator = Point(100, 400, Keys.D2) + Fabricator.PlaceOffset;

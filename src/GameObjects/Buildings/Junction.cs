@@ -80,7 +80,7 @@ namespace GameLibrary.GameObjects.Buildings
                 test[x] = Connected[x].GetType().IsSubclassOf(typeof(Building));
             }
 
-            if (test.SequenceEqual(new bool[4] { false, false, false, false})) { Texture = T0; Rotation = 0; }
+            if (test.SequenceEqual(new bool[4] { false, false, false, false})) { Texture = T0; if (!IsDouble) Rotation = 0; }
 
             if (test.SequenceEqual(new bool[4] { true, false, false, false})) { Texture = T1; Rotation = 0; }
             if (test.SequenceEqual(new bool[4] { false, true, false, false })) { Texture = T1; Rotation = 90; }
